@@ -81,9 +81,7 @@ namespace VikingsDoSwim
             _swimExpMultiplier = config("3- Skill Exp", "Exp Gain Factor", 1f, new ConfigDescription("Swim skill exp gain factor.", new AcceptableValueRange<float>(0.1f, 5f)));
             _displayExpGained = config("3- Skill Exp", "Display Exp Gained", Toggle.On, new ConfigDescription("Enable/Disables exp gained notifications."));
             _diveHotkey = config("2- General", "Dive Hotkey", KeyCode.LeftAlt, new ConfigDescription("Hotkey to dive underwater."));
-            // This section name has a space before the dash, so the key is written under a
-            // separate "2 - General" section rather than "2- General".
-            _ascendHotkey = config("2 - General", "Ascend Hotkey", KeyCode.Space, new ConfigDescription("Hotkey to ascend to the surface."));
+            _ascendHotkey = config("2- General", "Ascend Hotkey", KeyCode.Space, new ConfigDescription("Hotkey to ascend to the surface."));
             
             // No range limit applies here; only negative values darken, since
             // ChangeColorBrightness returns the colour unchanged when the factor is zero or
@@ -160,6 +158,7 @@ namespace VikingsDoSwim
         public static float _MinWaterDistance = 0f;
         public static string _LastActivity = "";
         public static bool _CameFromDiving = false;
+        public static string ConnectionError = "";
         public static Plugin _Instance;
         /// <summary>
         /// The key is sampled here once per frame and cached, so the physics-step swim code reads

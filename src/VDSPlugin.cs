@@ -8,6 +8,7 @@ using System.Reflection;
 using BepInEx.Bootstrap;
 using JetBrains.Annotations;
 using UnityEngine;
+using VikingsDoSwim.Utils;
 
 namespace VikingsDoSwim;
 
@@ -28,11 +29,6 @@ public class VDSPlugin : BaseUnityPlugin
     /// match.
     /// </summary>
     private static readonly ConfigSync configSync = new(modGUID) { DisplayName = modName, CurrentVersion = modVersion, MinimumRequiredVersion = modVersion };
-    public enum Toggle
-    {
-        On = 1,
-        Off = 0
-    }
     /// <summary>
     /// Binds a BepInEx entry, adds a sync note to its description, and registers it with
     /// ServerSync. Entries marked not synced keep their local value.
@@ -174,6 +170,6 @@ public class VDSPlugin : BaseUnityPlugin
     private void OnDestroy()
     {
         Config.Save();
-        Harmony.UnpatchID(modGUID);
+        new Harmony(modGUID).UnpatchAll(modGUID);
     }
 }

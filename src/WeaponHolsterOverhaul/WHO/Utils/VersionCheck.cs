@@ -17,11 +17,11 @@ namespace WeaponHolsterOverhaul.WHO.Utils
         [HarmonyPatch(typeof(ZNet), nameof(ZNet.OnNewConnection))]
         static void OnNewConnection_Prefix(ZNetPeer peer, ref ZNet __instance)
         {
-            VDSPlugin.VDSLogger.LogDebug("Registering version RPC Handler.");
+            Plugin.VDSLogger.LogDebug("Registering version RPC Handler.");
             peer.m_rpc.Register("VikingsDoSwim_VersionCheck", new Action<ZRpc, ZPackage>(RpcHandlers.RPC_VikingsDoSwim_Version));
-            VDSPlugin.VDSLogger.LogDebug("Invoking version check");
+            Plugin.VDSLogger.LogDebug("Invoking version check");
             ZPackage package = new ZPackage();
-            package.Write(VDSPlugin.modVersion);
+            package.Write(Plugin.modVersion);
             peer.m_rpc.Invoke("VikingsDoSwim_VersionCheck", package);
         }
         
@@ -40,7 +40,7 @@ namespace WeaponHolsterOverhaul.WHO.Utils
             }
             __instance.m_connectionFailedError.resizeTextMaxSize = 25;
             __instance.m_connectionFailedError.resizeTextMinSize = 15;
-            __instance.m_connectionFailedError.text += "\n" + VDSPlugin.ConnectionError;
+            __instance.m_connectionFailedError.text += "\n" + Plugin.ConnectionError;
         }
 
         private static class RpcHandlers
@@ -54,26 +54,26 @@ namespace WeaponHolsterOverhaul.WHO.Utils
             public static void RPC_VikingsDoSwim_Version(ZRpc rpc, ZPackage pkg)
             {
                 string version = pkg.ReadString();
-                VDSPlugin.VDSLogger.LogInfo("Version check, local: " + VDSPlugin.modVersion + ", remote: " + version);
+                Plugin.VDSLogger.LogInfo("Version check, local: " + Plugin.modVersion + ", remote: " + version);
                 // The versions must match exactly. Clients only store the message for the
                 // connect-error screen, and only the server disconnects the peer.
-                if (version != VDSPlugin.modVersion)
+                if (version != Plugin.modVersion)
                 {
-                    VDSPlugin.ConnectionError = $"VikingsDoSwim Installed: {VDSPlugin.modVersion}\n Needed: {version}";
+                    Plugin.ConnectionError = $"VikingsDoSwim Installed: {Plugin.modVersion}\n Needed: {version}";
                     if (!ZNet.instance.IsServer()) return;
-                    VDSPlugin.VDSLogger.LogWarning($"Peer ({rpc.m_socket.GetHostName()}) has incompatible version, disconnecting.");
+                    Plugin.VDSLogger.LogWarning($"Peer ({rpc.m_socket.GetHostName()}) has incompatible version, disconnecting.");
                     rpc.Invoke("Error", (int)ZNet.ConnectionStatus.ErrorVersion);
                 }
                 else
                 {
                     if (ZNet.instance.IsServer())
                     {
-                        VDSPlugin.VDSLogger.LogInfo($"Adding peer ({rpc.m_socket.GetHostName()}) to validated list.");
+                        Plugin.VDSLogger.LogInfo($"Adding peer ({rpc.m_socket.GetHostName()}) to validated list.");
                         ValidatedPeers.Add(rpc);
                     }
                     else
                     {
-                        VDSPlugin.VDSLogger.LogInfo("Received same version from server!");
+                        Plugin.VDSLogger.LogInfo("Received same version from server!");
                     }
                 }
             }
@@ -93,7 +93,7 @@ namespace WeaponHolsterOverhaul.WHO.Utils
             {
                 // Clients always pass, and on the server only listed connections pass.
                 if (!__instance.IsServer() || RpcHandlers.ValidatedPeers.Contains(rpc)) return true;
-                VDSPlugin.VDSLogger.LogWarning($"Peer ({rpc.m_socket.GetHostName()}) never sent version or couldn't due to previous disconnect, disconnecting.");
+                Plugin.VDSLogger.LogWarning($"Peer ({rpc.m_socket.GetHostName()}) never sent version or couldn't due to previous disconnect, disconnecting.");
                 rpc.Invoke("Error", (int)ZNet.ConnectionStatus.ErrorVersion);
 
                 return false;
@@ -114,7 +114,7 @@ namespace WeaponHolsterOverhaul.WHO.Utils
         static void ZNetDisconnect_Prefix(ZNetPeer peer, ref ZNet __instance)
         {
             if (!__instance.IsServer()) return;
-            VDSPlugin.VDSLogger.LogInfo($"Peer ({peer.m_rpc.m_socket.GetHostName()}) disconnected, removing from validated list.");
+            Plugin.VDSLogger.LogInfo($"Peer ({peer.m_rpc.m_socket.GetHostName()}) disconnected, removing from validated list.");
             RpcHandlers.ValidatedPeers.Remove(peer.m_rpc);
         }
     }
