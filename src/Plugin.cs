@@ -201,9 +201,14 @@ namespace VikingsDoSwim
         /// Edits to the config file are re-read without a restart. The synchronizing object sends
         /// events to the main thread, because Config.Reload touches Unity-side state.
         /// </summary>
+        /// <summary>
+        /// Held here: a watcher that nothing holds is collected, and its events stop.
+        /// </summary>
+        private FileSystemWatcher _configWatcher = null!;
+
         void SetupWatcher()
         {
-            FileSystemWatcher fileSystemWatcher = new FileSystemWatcher(Paths.ConfigPath, configFileName);
+            FileSystemWatcher fileSystemWatcher = _configWatcher = new FileSystemWatcher(Paths.ConfigPath, configFileName);
             fileSystemWatcher.Changed += ConfigChanged;
             fileSystemWatcher.Created += ConfigChanged;
             fileSystemWatcher.Renamed += ConfigChanged;

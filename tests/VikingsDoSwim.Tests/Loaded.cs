@@ -35,14 +35,15 @@ public static class Loaded
 
     public static readonly Vector3 LookUp = new(0f, 0.6f, 0.8f);
 
-    public static string Output(Action action)
+    /// <summary>What the action prints; it may read that as it runs.</summary>
+    public static string Output(Action<StringWriter> action)
     {
         TextWriter console = Console.Out;
         var output = new StringWriter();
         Console.SetOut(output);
         try
         {
-            action();
+            action(output);
         }
         finally
         {
