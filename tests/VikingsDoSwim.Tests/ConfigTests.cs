@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Threading;
 using Host;
 using Xunit;
 
@@ -35,6 +36,9 @@ public class ConfigTests
         {
             File.WriteAllText(Loaded.ConfigFile, original);
             Loaded.RunUntil(world, () => world.Player.m_swimStaminaDrainMinSkill == 5f);
+            // Later events of that write are read now, not in another test.
+            Thread.Sleep(200);
+            world.Frame();
         }
     }
 }
