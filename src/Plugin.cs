@@ -198,14 +198,14 @@ namespace VikingsDoSwim
         #region Config Reload Event
 
         /// <summary>
-        /// Edits to the config file are re-read without a restart. The synchronizing object sends
-        /// events to the main thread, because Config.Reload touches Unity-side state.
-        /// </summary>
-        /// <summary>
         /// Held here: a watcher that nothing holds is collected, and its events stop.
         /// </summary>
         private FileSystemWatcher _configWatcher = null!;
 
+        /// <summary>
+        /// Edits to the config file are re-read without a restart. The synchronizing object sends
+        /// events to the main thread, because Config.Reload touches Unity-side state.
+        /// </summary>
         void SetupWatcher()
         {
             FileSystemWatcher fileSystemWatcher = _configWatcher = new FileSystemWatcher(Paths.ConfigPath, configFileName);

@@ -44,10 +44,7 @@ namespace BepInEx
     {
         public BepInIncompatibility(string IncompatibilityGUID)
         {
-            this.IncompatibilityGUID = IncompatibilityGUID;
         }
-
-        public string IncompatibilityGUID { get; }
     }
 
     public static class Paths

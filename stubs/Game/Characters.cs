@@ -178,9 +178,10 @@ public class StatusEffect : ScriptableObject
     public string m_tooltip = "";
     public Sprite m_icon;
     public EffectList m_startEffects = new EffectList();
-    public Character m_character;
 
-    public virtual void Setup(Character character) => m_character = character;
+    public virtual void Setup(Character character)
+    {
+    }
 }
 
 /// <summary>Visual and sound effects: nothing is drawn or played here.</summary>

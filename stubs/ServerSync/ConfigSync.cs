@@ -9,7 +9,6 @@ namespace ServerSync
 {
     public class ConfigSync
     {
-        public readonly string Name;
         public string DisplayName;
         public string CurrentVersion;
         public string MinimumRequiredVersion;
@@ -18,7 +17,6 @@ namespace ServerSync
 
         public ConfigSync(string name)
         {
-            Name = name;
         }
 
         public SyncedConfigEntry<T> AddConfigEntry<T>(ConfigEntry<T> configEntry)

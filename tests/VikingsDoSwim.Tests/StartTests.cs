@@ -41,5 +41,6 @@ public class StartTests
         Assert.Equal(18, sync.Entries.Count);
         Assert.All(sync.Entries, entry => Assert.True(entry.SynchronizedConfig));
         Assert.Equal("Lock Configuration", sync.LockingEntry.Key);
+        Assert.Contains(sync.Entries, entry => entry.BaseConfig == sync.LockingEntry);
     }
 }
