@@ -2,7 +2,6 @@
 // does, wakes the game's world in the game's order and runs its frames. The host and the tests use
 // it alike.
 using System;
-using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Reflection;
