@@ -1,5 +1,6 @@
 // Stand-in for the mod loader's configuration (BepInEx.Configuration): a real config file. Bind
-// writes it with its sections, descriptions and values and takes a value already in the file;
+// writes it with its sections, descriptions and values and takes a value already in the file, or,
+// when that value doesn't parse, logs a warning and keeps the default, which it writes back;
 // Reload reads the values back and raises SettingChanged for each one that changed, or throws
 // before any changes when a value doesn't parse.
 using System;
@@ -98,6 +99,7 @@ namespace BepInEx.Configuration
 
     public class ConfigFile
     {
+        private static readonly Logging.ManualLogSource Log = Logging.Logger.CreateLogSource("BepInEx");
         private readonly string m_path;
         private readonly List<ConfigEntryBase> m_entries = new List<ConfigEntryBase>();
         /// <summary>Values in the file that no entry was bound to yet; Save keeps them.</summary>
@@ -113,7 +115,16 @@ namespace BepInEx.Configuration
         {
             var entry = new ConfigEntry<T>(section, key, defaultValue, configDescription);
             if (m_orphans.TryGetValue((section, key), out string text) && m_orphans.Remove((section, key)))
-                entry.BoxedValue = Parse(text, typeof(T));
+            {
+                try
+                {
+                    entry.BoxedValue = Parse(text, typeof(T));
+                }
+                catch (Exception e) when (e is FormatException || e is ArgumentException || e is OverflowException)
+                {
+                    Log.LogWarning($"[{section}] {key}: \"{text}\" could not be parsed, keeping the default {Format(defaultValue)}");
+                }
+            }
             m_entries.Add(entry);
             Save();
             return entry;
