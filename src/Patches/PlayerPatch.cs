@@ -14,17 +14,28 @@ namespace VikingsDoSwim.Patches
             if (__instance == null)
                 return;
 
-            // Each new Player adds another handler here and none are removed, so earlier player
-            // objects keep being updated when the setting changes.
-            Plugin._swimStaminaDrainMinSkill.SettingChanged += (sender, args) =>
+            // Each new Player adds its own handlers here; once that player is destroyed, its
+            // handlers take themselves off at the next change.
+            System.EventHandler minSkillChanged = null, maxSkillChanged = null;
+            Plugin._swimStaminaDrainMinSkill.SettingChanged += minSkillChanged = (sender, args) =>
             {
+                if (__instance == null)
+                {
+                    Plugin._swimStaminaDrainMinSkill.SettingChanged -= minSkillChanged;
+                    return;
+                }
                 __instance.m_swimStaminaDrainMinSkill = Plugin._swimStaminaDrainMinSkill.Value;
             };
             // Applied once now as well, because SettingChanged only fires on later edits.
             __instance.m_swimStaminaDrainMinSkill = Plugin._swimStaminaDrainMinSkill.Value;
 
-            Plugin._swimStaminaDrainMaxSkill.SettingChanged += (sender, args) =>
+            Plugin._swimStaminaDrainMaxSkill.SettingChanged += maxSkillChanged = (sender, args) =>
             {
+                if (__instance == null)
+                {
+                    Plugin._swimStaminaDrainMaxSkill.SettingChanged -= maxSkillChanged;
+                    return;
+                }
                 __instance.m_swimStaminaDrainMaxSkill = Plugin._swimStaminaDrainMaxSkill.Value;
             };
             __instance.m_swimStaminaDrainMaxSkill = Plugin._swimStaminaDrainMaxSkill.Value;
@@ -143,11 +154,11 @@ namespace VikingsDoSwim.Patches
         public class PlayerUpdatePatch
         {
             /// <summary>
-            /// Reads the keyboard and the global flags, so it only acts when a local player exists.
+            /// Reads the keyboard and the global flags, so it only acts for the local player.
             /// </summary>
             public static void Prefix(Player __instance)
             {
-                if (!Player.m_localPlayer)
+                if (!Player.m_localPlayer || __instance != Player.m_localPlayer)
                     return;
                 
                 if (!Plugin._IsDiving && Player.m_localPlayer.IsSwimming())
@@ -157,10 +168,9 @@ namespace VikingsDoSwim.Patches
                     Plugin._IsDiving = true;
                     Plugin._RestInWater = false;
                 }
-                // The A key only counts when pressed in the same frame as the dive hotkey; W, S
-                // and D count by themselves.
+                // Any movement key or the dive hotkey pressed this frame ends the rest.
                 if (Input.GetKeyDown(KeyCode.W) || Input.GetKeyDown(KeyCode.S) || Input.GetKeyDown(KeyCode.D) ||
-                    (Input.GetKeyDown(KeyCode.A) && Input.GetKeyDown(Plugin._diveHotkey.Value)))
+                    (Input.GetKeyDown(KeyCode.A) || Input.GetKeyDown(Plugin._diveHotkey.Value)))
                 {
                     Plugin._RestInWater = false;
                 }
@@ -181,7 +191,7 @@ namespace VikingsDoSwim.Patches
                         // Each press of the ascend key raises the player one unit, and depth is
                         // capped at 1.5 so the player ends at the surface.
                         __instance.m_swimDepth--;
-                        if (__instance.m_swimDepth > 1.5f)
+                        if (__instance.m_swimDepth < 1.5f)
                         {
                             __instance.m_swimDepth = 1.5f;
                             return;
@@ -197,7 +207,7 @@ namespace VikingsDoSwim.Patches
                         if ((Input.GetKey(KeyCode.W) || Input.GetKey(KeyCode.S) || Input.GetKey(KeyCode.D) || Input.GetKey(KeyCode.A) || Input.GetKey(Plugin._diveHotkey.Value))
                              &&
                             (Input.GetKeyDown(KeyCode.W) || Input.GetKeyDown(KeyCode.S) || Input.GetKeyDown(KeyCode.D) ||
-                           (Input.GetKeyDown(KeyCode.A) && Input.GetKeyDown(Plugin._diveHotkey.Value))))
+                           (Input.GetKeyDown(KeyCode.A) || Input.GetKeyDown(Plugin._diveHotkey.Value))))
                         {
                             Plugin._CameFromDiving = false;
                             Plugin._LastActivity = "swimming";

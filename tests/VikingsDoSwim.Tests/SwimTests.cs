@@ -22,7 +22,7 @@ public class SwimTests
     }
 
     [Fact]
-    public void NoDivingInSunkenCryptTheAscendKeySurfacesAndOutOfWaterTheDepthResets()
+    public void NoDivingInSunkenCryptTheAscendKeyRisesOneUnitAndOutOfWaterTheDepthResets()
     {
         World world = Loaded.NewWorld();
         world.EnvMan.m_currentEnv.m_name = "SunkenCrypt";
@@ -32,9 +32,10 @@ public class SwimTests
         world.EnvMan.m_currentEnv.m_name = "Meadows";
         world.Frames(100);
         Input.Release(KeyCode.LeftAlt);
+        float deep = world.Player.m_swimDepth;
         Input.Press(KeyCode.Space);
         world.Frame();
-        Assert.Equal(1.5f, world.Player.m_swimDepth);
+        Assert.Equal(deep - 1f, world.Player.m_swimDepth, 0.001f);
 
         Input.Press(KeyCode.LeftAlt);
         world.Frames(100);

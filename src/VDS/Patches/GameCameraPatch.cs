@@ -12,6 +12,9 @@ internal class GameCameraPatch
     [HarmonyPatch(typeof(GameCamera), "UpdateCamera")]
     public class GameCameraUpdateCameraPatch
     {
+        // The setting handlers of the last underwater frame, replaced each frame rather than added.
+        private static System.EventHandler brightnessChanged, fogDensityChanged, minFogDensityChanged, maxFogDensityChanged;
+
         /// <summary>
         /// Only darkens. A positive or zero factor returns the color unchanged. A negative factor
         /// scales each channel by 1-|f|, clamped at 0, and alpha is kept. For example, depth 10
@@ -57,6 +60,12 @@ internal class GameCameraPatch
             {
                 VDSPlugin.EnvName = EnvMan.instance.GetCurrentEnvironment().m_name;
             }
+
+            // The handlers below hold this frame's fog, so the last frame's are detached first.
+            VDSPlugin.colorBrightnessFactor.SettingChanged -= brightnessChanged;
+            VDSPlugin.fogDensityFactor.SettingChanged -= fogDensityChanged;
+            VDSPlugin.minFogDensity.SettingChanged -= minFogDensityChanged;
+            VDSPlugin.maxFogDensity.SettingChanged -= maxFogDensityChanged;
             
             // to avoid game camera override
             if ((VDSPlugin.isDiving || VDSPlugin.isSwimming) && !VDSPlugin.isTakingRestInWater && VDSHelper.IsEnvAllowed())
@@ -100,7 +109,7 @@ internal class GameCameraPatch
                 currenEnvFogColor.a = 1f;
 
 
-                VDSPlugin.colorBrightnessFactor.SettingChanged += (_, _) =>
+                VDSPlugin.colorBrightnessFactor.SettingChanged += brightnessChanged = (_, _) =>
                 {
                     Color correctedColor = ChangeColorBrightness(currenEnvFogColor, VDSPlugin.characterSwimDepth * VDSPlugin.colorBrightnessFactor.Value);
                     RenderSettings.fogColor = correctedColor;
@@ -111,7 +120,7 @@ internal class GameCameraPatch
                 RenderSettings.fogColor = correctedColor1;
                 currenEnvFogColor = correctedColor1;
                 
-                VDSPlugin.fogDensityFactor.SettingChanged += (_, _) =>
+                VDSPlugin.fogDensityFactor.SettingChanged += fogDensityChanged = (_, _) =>
                 {
                     float updatedFogDensity = RenderSettings.fogDensity + VDSPlugin.characterSwimDepth * VDSPlugin.fogDensityFactor.Value;
                 };
@@ -119,7 +128,7 @@ internal class GameCameraPatch
                 // example, 0.01 + 10*0.00072 = 0.0172, which is raised to the 0.045 minimum.
                 float correctedFogDensity = RenderSettings.fogDensity + VDSPlugin.characterSwimDepth * VDSPlugin.fogDensityFactor.Value;
 
-                VDSPlugin.minFogDensity.SettingChanged += (_, _) =>
+                VDSPlugin.minFogDensity.SettingChanged += minFogDensityChanged = (_, _) =>
                 {
                     if (correctedFogDensity < VDSPlugin.minFogDensity.Value)
                     {
@@ -131,7 +140,7 @@ internal class GameCameraPatch
                 {
                     correctedFogDensity = VDSPlugin.minFogDensity.Value;
                 }
-                VDSPlugin.maxFogDensity.SettingChanged += (_, _) =>
+                VDSPlugin.maxFogDensity.SettingChanged += maxFogDensityChanged = (_, _) =>
                 {
                     if (correctedFogDensity > VDSPlugin.maxFogDensity.Value)
                     {

@@ -127,9 +127,9 @@ namespace VikingsDoSwim.VDS.Patches
         {
             public static void Prefix(Player __instance)
             {
-                // Everything below reads or writes local player state, so it waits until a local
-                // player exists.
-                if (!Player.m_localPlayer)
+                // Everything below reads or writes local player state, so it acts only for the
+                // local player.
+                if (!Player.m_localPlayer || __instance != Player.m_localPlayer)
                     return;
 
                 if (!isDiving && Player.m_localPlayer.IsSwiming())
@@ -148,9 +148,8 @@ namespace VikingsDoSwim.VDS.Patches
                     __instance.m_swimDepth += 1;
 
                 }
-                // As written, A only counts together with a dive key press in the same frame,
-                // unlike W, S and D.
-                if (Input.GetKeyDown(KeyCode.W) || Input.GetKeyDown(KeyCode.S) || Input.GetKeyDown(KeyCode.D) || (Input.GetKeyDown(KeyCode.A) && Input.GetKeyDown(diveHotkey.Value)))
+                // Any movement key or the dive hotkey pressed this frame ends the rest.
+                if (Input.GetKeyDown(KeyCode.W) || Input.GetKeyDown(KeyCode.S) || Input.GetKeyDown(KeyCode.D) || (Input.GetKeyDown(KeyCode.A) || Input.GetKeyDown(diveHotkey.Value)))
                 {
                     isTakingRestInWater = false;
                 }
@@ -174,7 +173,7 @@ namespace VikingsDoSwim.VDS.Patches
                         __instance.m_swimDepth -= 1;
                         // Rising is capped at a depth of 1.4, so the ascend key can never push the
                         // player above that swim depth.
-                        if (__instance.m_swimDepth > 1.4f)
+                        if (__instance.m_swimDepth < 1.4f)
                         {
                             __instance.m_swimDepth = 1.4f;
                         }
@@ -191,7 +190,7 @@ namespace VikingsDoSwim.VDS.Patches
                         )
                         {
                             if (
-                                Input.GetKeyDown(KeyCode.W) || Input.GetKeyDown(KeyCode.S) || Input.GetKeyDown(KeyCode.D) || (Input.GetKeyDown(KeyCode.A) && Input.GetKeyDown(diveHotkey.Value))
+                                Input.GetKeyDown(KeyCode.W) || Input.GetKeyDown(KeyCode.S) || Input.GetKeyDown(KeyCode.D) || (Input.GetKeyDown(KeyCode.A) || Input.GetKeyDown(diveHotkey.Value))
                                 )
                             {
                                 cameFromDiving = false;
