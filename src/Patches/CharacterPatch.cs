@@ -80,27 +80,27 @@ namespace VikingsDoSwim.Patches
                     // The step grows with the square of the look pitch and is capped at 0.025 per
                     // step. Example: y=-0.3 gives 0.0225; y=-0.5 gives 0.0625, which is capped to
                     // 0.025.
-                    var num = ___m_lookDir.y * ___m_lookDir.y * 0.25f;
-                    if (num > 0.025f)
-                        num = 0.025f;
+                    var depthStep = ___m_lookDir.y * ___m_lookDir.y * 0.25f;
+                    if (depthStep > 0.025f)
+                        depthStep = 0.025f;
 
                     float localY = ___m_lookDir.y;
                     // Inside the dead band the depth holds still even though the direction is
                     // kept.
                     if (localY > -0.25f && localY < 0.15f) 
-                        num = 0f;
+                        depthStep = 0f;
 
                     // Exact float comparison works here because _DiveAxis is only ever assigned
                     // the literal 1 or 0.
                     switch (Plugin._DiveAxis)
                     {
                         case 1f:
-                            __instance.m_swimDepth += num;
+                            __instance.m_swimDepth += depthStep;
                             break;
                         case 0.0f:
                         {
                             if (__instance.m_swimDepth > 1.5f)
-                                __instance.m_swimDepth -= num;
+                                __instance.m_swimDepth -= depthStep;
                             // Ascending never brings the depth below the 1.5 surface swim depth.
                             if (__instance.m_swimDepth < 1.5f)
                                 __instance.m_swimDepth = 1.5f;
@@ -180,71 +180,71 @@ namespace VikingsDoSwim.Patches
             float factorizedSkill = player.m_skills.GetSkillFactor(Skills.SkillType.Swim);
             // Speed rises with skill from base up to base + (max - 1), then is multiplied by 1 to
             // 1.5. Example: skill factor 1, base 2, max 4 gives (2+3)*1.5 = 7.5 before mods.
-            float self = ((player.m_swimSpeed + factorizedSkill * (Plugin._maxSwimSpeed.Value - 1f)) * player.GetAttackSpeedFactorMovement());
+            float speed = ((player.m_swimSpeed + factorizedSkill * (Plugin._maxSwimSpeed.Value - 1f)) * player.GetAttackSpeedFactorMovement());
             float swimStrength = Mathf.Lerp(1f, 1.5f, factorizedSkill);
-            self *= swimStrength;
+            speed *= swimStrength;
             if (Plugin._SprintKeyHeld && player.HaveStamina())
-                self *= 2f;
+                speed *= 2f;
             if (Plugin._IsDiving && player.m_swimDepth > 2.2f)
-                self /= 1.4f;
+                speed /= 1.4f;
             if (player.InMinorAction())
-                self = 0.0f;
-            player.m_seman.ApplyStatusEffectSpeedMods(ref self);
-            Vector3 vector3 = player.m_moveDir * self;
+                speed = 0.0f;
+            player.m_seman.ApplyStatusEffectSpeedMods(ref speed);
+            Vector3 targetVelocity = player.m_moveDir * speed;
 
-            if (vector3.magnitude > 0.0f && player.IsOnGround())
-                vector3 = Vector3.ProjectOnPlane(vector3, player.m_lastGroundNormal).normalized * vector3.magnitude;
-            player.m_currentVel = Vector3.Lerp(player.m_currentVel, vector3, player.m_swimAcceleration);
-            if (vector3.magnitude > 0.1f)
+            if (targetVelocity.magnitude > 0.0f && player.IsOnGround())
+                targetVelocity = Vector3.ProjectOnPlane(targetVelocity, player.m_lastGroundNormal).normalized * targetVelocity.magnitude;
+            player.m_currentVel = Vector3.Lerp(player.m_currentVel, targetVelocity, player.m_swimAcceleration);
+            if (targetVelocity.magnitude > 0.1f)
                 player.AddNoise(15f);
             player.AddPushbackForce(ref player.m_currentVel);
-            Vector3 vector2_1 = player.m_currentVel - player.m_body.velocity;
-            vector2_1.y = 0.0f;
+            Vector3 velocityChange = player.m_currentVel - player.m_body.velocity;
+            velocityChange.y = 0.0f;
             // Horizontal velocity change per step is capped at 20.
-            if (vector2_1.magnitude > 20.0f)
-                vector2_1 = vector2_1.normalized * 20f;
-            player.m_body.AddForce(vector2_1, ForceMode.VelocityChange);
+            if (velocityChange.magnitude > 20.0f)
+                velocityChange = velocityChange.normalized * 20f;
+            player.m_body.AddForce(velocityChange, ForceMode.VelocityChange);
             // The target height is measured from the water level only, never from the current Y,
             // so deeper m_swimDepth pulls the body straight down.
-            float num2 = player.m_waterLevel - player.m_swimDepth;
-            if (player.transform.position.y < num2)
+            float targetHeight = player.m_waterLevel - player.m_swimDepth;
+            if (player.transform.position.y < targetHeight)
             {
                 // Below the target, upward speed eases from 0 to 10 over the first 2 metres of
                 // error. Above it, sinking speed reaches 10 within 1 metre.
-                float num3 = Mathf.Clamp01((num2 - player.transform.position.y) / 2f);
-                float num4 = Mathf.Lerp(0.0f, 10f, num3);
+                float correction = Mathf.Clamp01((targetHeight - player.transform.position.y) / 2f);
+                float verticalSpeed = Mathf.Lerp(0.0f, 10f, correction);
                 var velocity = player.m_body.velocity;
-                velocity.y = Mathf.MoveTowards(velocity.y, num4, 50f * dt);
+                velocity.y = Mathf.MoveTowards(velocity.y, verticalSpeed, 50f * dt);
                 player.m_body.velocity = velocity;
             }
             else
             {
-                float num3 = Mathf.Clamp01((0.0f - (num2 - player.transform.position.y)) / 1f);
-                float num4 = Mathf.Lerp(0.0f, 10f, num3);
+                float correction = Mathf.Clamp01((0.0f - (targetHeight - player.transform.position.y)) / 1f);
+                float verticalSpeed = Mathf.Lerp(0.0f, 10f, correction);
                 var velocity = player.m_body.velocity;
-                velocity.y = Mathf.MoveTowards(velocity.y, -num4, 30f * dt);
+                velocity.y = Mathf.MoveTowards(velocity.y, -verticalSpeed, 30f * dt);
                 player.m_body.velocity = velocity;
             }
 
-            float self1 = 0.0f;
+            float turnVelocity = 0.0f;
             if (player.m_moveDir.magnitude > 0.1f || player.AlwaysRotateCamera())
             {
-                float self2 = player.m_swimTurnSpeed;
-                player.m_seman.ApplyStatusEffectSpeedMods(ref self2);
-                self1 = player.UpdateRotation(self2, dt, true);
+                float turnSpeed = player.m_swimTurnSpeed;
+                player.m_seman.ApplyStatusEffectSpeedMods(ref turnSpeed);
+                turnVelocity = player.UpdateRotation(turnSpeed, dt, true);
             }
 
             player.m_body.angularVelocity = Vector3.zero;
             player.UpdateEyeRotation();
             player.m_body.useGravity = true;
             Vector3 forward = player.transform.forward;
-            float num5 = Vector3.Dot(player.m_currentVel, forward);
-            float num6 = Vector3.Dot(player.m_currentVel, player.transform.right);
-            float num7 = Vector3.Dot(player.m_body.velocity, forward);
-            player.m_currentTurnVel = Mathf.SmoothDamp(player.m_currentTurnVel, self1, ref player.m_currentTurnVelChange, 0.5f, 99f);
+            float forwardSpeed = Vector3.Dot(player.m_currentVel, forward);
+            float sidewaySpeed = Vector3.Dot(player.m_currentVel, player.transform.right);
+            float bodyForwardSpeed = Vector3.Dot(player.m_body.velocity, forward);
+            player.m_currentTurnVel = Mathf.SmoothDamp(player.m_currentTurnVel, turnVelocity, ref player.m_currentTurnVelChange, 0.5f, 99f);
             // The animator flags are set to swimming states; onGround is always false here.
-            player.m_zanim.SetFloat(Plugin._forwardSpeed, player.IsPlayer() ? num5 : num7);
-            player.m_zanim.SetFloat(Plugin._sidewaySpeed, num6);
+            player.m_zanim.SetFloat(Plugin._forwardSpeed, player.IsPlayer() ? forwardSpeed : bodyForwardSpeed);
+            player.m_zanim.SetFloat(Plugin._sidewaySpeed, sidewaySpeed);
             player.m_zanim.SetFloat(Plugin._turnSpeed, player.m_currentTurnVel);
             player.m_zanim.SetBool(Plugin._inWater, !isOnGround);
             player.m_zanim.SetBool(Plugin._onGround, false);
@@ -254,7 +254,7 @@ namespace VikingsDoSwim.Patches
             // standing on ground.
             if (isOnGround)
                 return false;
-            player.OnSwimming(vector3, dt);
+            player.OnSwimming(targetVelocity, dt);
             return false;
         }
     }
