@@ -50,7 +50,7 @@ namespace VikingsDoSwim.Patches
             public static bool Prefix(Vector3 targetVel, float dt, Player __instance)
             {
                 bool isLocalPlayer = (__instance == Player.m_localPlayer);
-                float SwimSkillLevel = __instance.m_skills.GetSkillFactor(Skills.SkillType.Swim);
+                float swimSkillFactor = __instance.m_skills.GetSkillFactor(Skills.SkillType.Swim);
 
                 // Floating still near the surface (depth at most 2.2) and not diving counts as
                 // resting, which regenerates stamina like on land.
@@ -66,7 +66,7 @@ namespace VikingsDoSwim.Patches
                     regenRate *= mod;
                     __instance.m_staminaRegenTimer -= dt;
                     // Swimming skill scales regen from 30% at skill 0 to 90% at max skill.
-                    float regenMult = Mathf.Lerp(0.3f, 0.9f, SwimSkillLevel);
+                    float regenMult = Mathf.Lerp(0.3f, 0.9f, swimSkillFactor);
                     regenRate *= regenMult;
                     if (__instance.m_stamina < maxStamina && __instance.m_staminaRegenTimer <= 0f)
                     {
@@ -85,7 +85,7 @@ namespace VikingsDoSwim.Patches
                     __instance.m_seman.ModifyStaminaRegen(ref mod);
                     regenRate *= mod;
                     __instance.m_staminaRegenTimer -= dt;
-                    float regenMult = Mathf.Lerp(0.3f, 0.9f, SwimSkillLevel);
+                    float regenMult = Mathf.Lerp(0.3f, 0.9f, swimSkillFactor);
                     regenRate *= regenMult;
                     if (__instance.m_stamina < maxStamina && __instance.m_staminaRegenTimer <= 0f)
                     {
@@ -105,7 +105,7 @@ namespace VikingsDoSwim.Patches
                 {
                     // Drain per second is interpolated by skill between the configured low-skill
                     // and high-skill values.
-                    float swimStaminaDrainAmount = Mathf.Lerp(__instance.m_swimStaminaDrainMinSkill, __instance.m_swimStaminaDrainMaxSkill, SwimSkillLevel);
+                    float swimStaminaDrainAmount = Mathf.Lerp(__instance.m_swimStaminaDrainMinSkill, __instance.m_swimStaminaDrainMaxSkill, swimSkillFactor);
                     if (isLocalPlayer && Plugin._SprintKeyHeld)
                     {
                         // Sprint triples the drain, and only for the local player because the key
@@ -141,10 +141,10 @@ namespace VikingsDoSwim.Patches
                     hitData.m_pushForce = 10f;
                     __instance.Damage(hitData);
                     Transform transform = __instance.transform;
-                    Vector3 vector = transform.position;
+                    Vector3 effectPosition = transform.position;
                     // Drown effects spawn at the water surface above the player, not at the body.
-                    vector.y = __instance.m_waterLevel;
-                    __instance.m_drownEffects.Create(vector, transform.rotation, null, 1f);
+                    effectPosition.y = __instance.m_waterLevel;
+                    __instance.m_drownEffects.Create(effectPosition, transform.rotation, null, 1f);
                 }
                 return false;
             }
