@@ -43,11 +43,10 @@ internal class GameCameraPatch
 
 			// The surface swimming flag is read here, but these files never set it to true.
 			bool diveAndPos = (Plugin._IsDiving || Plugin._IsSwimming) && !Plugin._RestInWater;
-			bool isAllowed = Helper.IsEnvAllowed() ? true : false;
+			bool isAllowed = Helper.IsEnvAllowed();
 
-			int charInWaterDepth = diveAndPos && isAllowed ? 1 : 0;
 			// -5000 lets the camera pass below the water surface, and 0.3 keeps it above.
-			__instance.m_minWaterDistance = charInWaterDepth == 0 ? 0.3f : -5000f;
+			__instance.m_minWaterDistance = diveAndPos && isAllowed ? Plugin._WaterDistance : 0.3f;
 			
 			// Stores the first normal zoom distance. The dive zoom of 4 is skipped so it is never
 			// saved as the normal one.
@@ -60,8 +59,8 @@ internal class GameCameraPatch
 			{
 				if (isAllowed)
 				{
-					if (__instance.m_minWaterDistance != -5000f)
-						__instance.m_minWaterDistance = -5000f;
+					if (__instance.m_minWaterDistance != Plugin._WaterDistance)
+						__instance.m_minWaterDistance = Plugin._WaterDistance;
 
 					if (Plugin._IsDiving)
 						__instance.m_maxDistance = 4f;
@@ -77,15 +76,15 @@ internal class GameCameraPatch
 
 					RenderSettings.fogColor = color;
 
-					float minimumFogDensity = 0f;
+					float fogDensity = 0f;
 					// Fog density is clamped between the min and max settings. The max setting
 					// wins if the two cross.
-					if (minimumFogDensity < Plugin._minFogDensity.Value) minimumFogDensity = Plugin._minFogDensity.Value;
+					if (fogDensity < Plugin._minFogDensity.Value) fogDensity = Plugin._minFogDensity.Value;
 						
-					if (minimumFogDensity > Plugin._maxFogDensity.Value)
-						minimumFogDensity = Plugin._maxFogDensity.Value;
+					if (fogDensity > Plugin._maxFogDensity.Value)
+						fogDensity = Plugin._maxFogDensity.Value;
 						
-					RenderSettings.fogDensity = minimumFogDensity;
+					RenderSettings.fogDensity = fogDensity;
 
 					// Marks the render settings as changed so the above-water branch restores them
 					// once.
