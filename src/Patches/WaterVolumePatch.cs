@@ -19,12 +19,12 @@ namespace VikingsDoSwim.Patches
                 if (GameCamera.instance)
                 {
                     var pos = GameCamera.instance.transform.position;
-                    Plugin._WaterLevelCamera = __instance.GetWaterSurface(new Vector3(pos.x, pos.y, pos.z), 1f);
+                    Plugin._WaterLevelCamera = __instance.GetWaterSurface(pos, 1f);
                 }
                 if (Player.m_localPlayer)
                 {
                     var pos = Player.m_localPlayer.transform.position;
-                    Plugin._WaterLevelPlayer = __instance.GetWaterSurface(new Vector3(pos.x, pos.y, pos.z), 1.0f);
+                    Plugin._WaterLevelPlayer = __instance.GetWaterSurface(pos, 1.0f);
                 }
 
                 Quaternion rotation;
