@@ -90,7 +90,8 @@ namespace VikingsDoSwim
             _maxFogDensity = config("4- Underwater Effects", "Maximum Fog Density", 1.8f, new ConfigDescription("Max fog density, higher value, thicker fog.", new AcceptableValueRange<float>(0f, 3f)));
             _minFogDensity = config("4- Underwater Effects", "Minimum Fog Density", 0.065f, new ConfigDescription("Minimum fog density, higher value, thicker fog.\nSet to 0 to disable fog Effect", new AcceptableValueRange<float>(0f,1f),
                                                                    new VikingsDoSwim.Utils.ConfigurationManagerAttributes { ShowRangeAsPercent = false }));
-            // The two drain values are bound here but are not read anywhere in these files.
+            // PlayerPatch.Awake_Postfix hands the two drain values to each Player, and again on
+            // each change.
             _swimStaminaDrainMinSkill = config("2- General", "Swim Stamina Drain Min Skill", 5f, new ConfigDescription("Stamina drain at minimum skill level.", new AcceptableValueRange<float>(0f, 10f)));
             _swimStaminaDrainMaxSkill = config("2- General", "Swim Stamina Drain Max Skill", 2f, new ConfigDescription("Stamina drain at max skill level.", new AcceptableValueRange<float>(0f, 10f)));
 

@@ -41,7 +41,8 @@ internal class GameCameraPatch
 			if (Plugin._EnvName != EnvMan.instance.GetCurrentEnvironment().m_name)
 				Plugin._EnvName = EnvMan.instance.GetCurrentEnvironment().m_name;
 
-			// The surface swimming flag is read here, but these files never set it to true.
+			// The swimming flag is the local player's IsSwimming, copied by PlayerPatch's Update
+			// prefix.
 			bool diveAndPos = (Plugin._IsDiving || Plugin._IsSwimming) && !Plugin._RestInWater;
 			bool isAllowed = Helper.IsEnvAllowed();
 
